@@ -82,6 +82,12 @@ namespace SetListGenerator
         private static void ScoreSongPair(Song lastSong, Song s, int index)
         {
             s.score = 0;
+            // A guitar picked for an "Any" song by an earlier scoring holds only for that order.
+            if (s.guitarSelected)
+            {
+                s.gtr = GuitarAssignment.GUITARASSIGNMENT_ANY;
+                s.guitarSelected = false;
+            }
 
             int positionInSet = -1;
             int setIndex = -1;
@@ -572,15 +578,13 @@ namespace SetListGenerator
                             writer.Write(" (keys conflict)");
                             songHTML += " (kc)";
                         }
-                        // These conflict labels repeat the scoring conditions but also exempt
-                        // drum-intro songs. As a result, the labels can differ from the penalties
-                        // that were actually applied.
-                        if ( lastSong != null && !s.guitarCanWait && !s.drumIntro && s.gtr != lastSong.gtr && s.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY && lastSong.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY && !lastSong.noGuitarAtEnd)
+                        // These conflict labels repeat the scoring conditions.
+                        if ( lastSong != null && !s.guitarCanWait && s.gtr != lastSong.gtr && s.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY && lastSong.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY && !lastSong.noGuitarAtEnd)
                         {
                             writer.Write(" (guitar conflict)");
                             songHTML += " (gc)";
                         }
-                        if (lastSong != null && !s.bassCanWait && !s.drumIntro && s.bassTuning != lastSong.bassTuning && s.bassTuning != BassTuning.BASSTUNING_ANY && lastSong.bassTuning != BassTuning.BASSTUNING_ANY && !lastSong.noBassAtEnd)
+                        if (lastSong != null && !s.bassCanWait && s.bassTuning != lastSong.bassTuning && s.bassTuning != BassTuning.BASSTUNING_ANY && lastSong.bassTuning != BassTuning.BASSTUNING_ANY && !lastSong.noBassAtEnd)
                         {
                             writer.Write(" (bass retune)");
                             songHTML += " (bc)";

@@ -221,6 +221,12 @@ namespace SetListGenerator
         private static void ScoreSongPair(Song lastSong, Song s, int index)
         {
             s.score = 0.0;
+            // A guitar picked for an "any" song by an earlier scoring holds only for that order.
+            if (s.guitarSelected)
+            {
+                s.gtr = GuitarAssignment.GUITARASSIGNMENT_ANY;
+                s.guitarSelected = false;
+            }
 
             int indexInSet;
             int setNumber;
@@ -591,7 +597,7 @@ namespace SetListGenerator
                 // Reads a copy of the input, overwriting any older tmp.csv, instead of reading the
                 // input file directly.
                 File.Copy(INPUT_FILE, TMP_CSV_FILE, true);
-                var reader = new StreamReader(TMP_CSV_FILE);
+                using var reader = new StreamReader(TMP_CSV_FILE);
                 int lineNum = -1;
                 string line = null;
                 while (true)
@@ -730,7 +736,7 @@ namespace SetListGenerator
             Song s = null;
             try
             {
-                var writer = new StreamWriter(OUTPUT_TEXT_FILE);
+                using var writer = new StreamWriter(OUTPUT_TEXT_FILE);
 
                 // Load html template from file.
                 string htmlTemplate = File.ReadAllText(INPUT_HTML_TEMPLATE);
@@ -793,14 +799,14 @@ namespace SetListGenerator
                         html += " (kc)";
                     }
 
-                    if (lastSong != null && !w.guitarCanWait && !w.drumIntro && w.gtr != lastSong.gtr && w.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY
+                    if (lastSong != null && !w.guitarCanWait && w.gtr != lastSong.gtr && w.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY
                         && lastSong.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY && !lastSong.noGuitarAtEnd)
                     {
                         writer.Write(" (guitar conflict)");
                         html += " (gc)";
                     }
 
-                    if (lastSong != null && !w.bassCanWait && !w.drumIntro && w.bassTuning != lastSong.bassTuning && w.bassTuning != BassTuning.BASSTUNING_ANY 
+                    if (lastSong != null && !w.bassCanWait && w.bassTuning != lastSong.bassTuning && w.bassTuning != BassTuning.BASSTUNING_ANY 
                         && lastSong.bassTuning != BassTuning.BASSTUNING_ANY && !lastSong.noBassAtEnd)
                     {
                         writer.Write(" (bass retune)");

@@ -59,5 +59,21 @@ namespace SetListGenerator.Tests
 
             Assert.Equal(5, songs[1].score);
         }
+
+        [Fact]
+        public void AnyGuitarSongIsAnyAgainInANewOrder()
+        {
+            var any = new Song { gtr = GuitarAssignment.GUITARASSIGNMENT_ANY };
+            Evaluate(-1, new Song { noKeysAtEnd = true, gtr = GuitarAssignment.GUITARASSIGNMENT_STRAT }, any);
+            Evaluate(-1, new Song { noKeysAtEnd = true, gtr = GuitarAssignment.GUITARASSIGNMENT_HEAVY }, any);
+            Assert.Equal(0, any.score);
+            Assert.Equal(GuitarAssignment.GUITARASSIGNMENT_HEAVY, any.gtr);
+
+            // The generator's other version scores the same way.
+            var other = new SetListGenerator.Song { gtr = GuitarAssignment.GUITARASSIGNMENT_ANY };
+            SetListGenerator.EvaluateSongList(new List<SetListGenerator.Song> { new SetListGenerator.Song { noKeysAtEnd = true, gtr = GuitarAssignment.GUITARASSIGNMENT_STRAT }, other });
+            SetListGenerator.EvaluateSongList(new List<SetListGenerator.Song> { new SetListGenerator.Song { noKeysAtEnd = true, gtr = GuitarAssignment.GUITARASSIGNMENT_HEAVY }, other });
+            Assert.Equal(0, other.score);
+        }
     }
 }
