@@ -193,13 +193,13 @@ namespace SetListGenerator
                 return -1;
 
             if (s.paulVox == VocalAssignment.VOCALASSIGNMENT_PRIMARY)
-                return 0;
+                return SINGERINDEX_PAUL;
 
             if (s.emVox == VocalAssignment.VOCALASSIGNMENT_PRIMARY)
-                return 1;
+                return SINGERINDEX_EMILY;
 
             if (s.connorVox == VocalAssignment.VOCALASSIGNMENT_PRIMARY)
-                return 2;
+                return SINGERINDEX_CONNOR;
 
             return -1;
         }
@@ -255,10 +255,10 @@ namespace SetListGenerator
             if (lastSong == null && s.drumIntro) s.score -= PENALTY_DRUMINTRO_SETSTART; 
 
             // Penalty for singer rotation
-            int las = SingerIndex(lastSong);
+            int lastSingerIndex = SingerIndex(lastSong);
             int singerIndex = SingerIndex(s); 
             // Two songs with no lead singer (-1) in a row are not penalized.
-            if (las == singerIndex && singerIndex != -1)
+            if (lastSingerIndex == singerIndex && singerIndex != -1)
                 s.score -= PENALTY_SINGER_REPEAT;
             
             // Check key conflict.
@@ -623,9 +623,9 @@ namespace SetListGenerator
                     if (line.StartsWith("END"))
                         break;
 
-                    char[] SEMICOLON = { ',' };
+                    char[] delims = { ',' };
 
-                    string[] columns = line.Split(SEMICOLON);
+                    string[] columns = line.Split(delims);
 
                     // Special case for handling breaking the songs into sets.
                     if (line.StartsWith("SET_BREAK"))
@@ -733,7 +733,7 @@ namespace SetListGenerator
         /// </summary>
         private static void WriteSetList(List<Song> songs)
         {
-            Song s = null;
+            Song curSong = null;
             try
             {
                 using var writer = new StreamWriter(OUTPUT_TEXT_FILE);
@@ -741,7 +741,7 @@ namespace SetListGenerator
                 // Load html template from file.
                 string htmlTemplate = File.ReadAllText(INPUT_HTML_TEMPLATE);
                 string setContent = "";
-                string SETMARKER3 = "";
+                string currentTag = "";
 
                 int index = 0;
 
@@ -752,9 +752,9 @@ namespace SetListGenerator
                 double score = EvaluateSongList(songs);
                 writer.WriteLine("Total score: {0}\n", score);
 
-                foreach (Song w in songs)
+                foreach (Song s in songs)
                 {
-                    s = w;
+                    curSong = s;
                     if (index == 0 || (SET_BREAK_INDEX_1 > 0 && index == SET_BREAK_INDEX_1) ||
                         (SET_BREAK_INDEX_2 > 0 && index == SET_BREAK_INDEX_2))
                     {
@@ -767,46 +767,46 @@ namespace SetListGenerator
                     // appended, so the song at a break index opens the next set.
                     if (SET_BREAK_INDEX_1 > 0 && index == SET_BREAK_INDEX_1 || SET_BREAK_INDEX_2 > 0 && index == SET_BREAK_INDEX_2)
                     {
-                        SETMARKER3 = SETMARKER + (index == SET_BREAK_INDEX_1 ? "1" : "2");
-                        htmlTemplate = htmlTemplate.Replace(SETMARKER3, setContent);
+                        currentTag = SETMARKER + (index == SET_BREAK_INDEX_1 ? "1" : "2");
+                        htmlTemplate = htmlTemplate.Replace(currentTag, setContent);
                         setContent = "";
                     }
 
                     string html = "<p class=\"song\">";
-                    string singer = SingerName(w);
-                    string gtr = GuitarName(w);
-                    html += w.title;
+                    string singer = SingerName(s);
+                    string gtr = GuitarName(s);
+                    html += s.title;
                     // The singer is shown in the HTML except for singer index 1 and for songs with
                     // no lead singer.
-                    if (SingerIndex(w) != SINGERINDEX_EMILY && SingerIndex(w) != -1)
+                    if (SingerIndex(s) != SINGERINDEX_EMILY && SingerIndex(s) != -1)
                    { 
                        html += " (" + singer + ")";
                     }
-                    Console.WriteLine("Writing song {0}", w.title);
-                    writer.Write(String.Format( "{0,-30}", w.title));
+                    Console.WriteLine("Writing song {0}", s.title);
+                    writer.Write(String.Format( "{0,-30}", s.title));
                     writer.Write(String.Format( "{0,-10}", singer));
                     writer.Write(String.Format( "{0,-10}", gtr));
-                    writer.Write(String.Format( "{0,-5}", w.score));
+                    writer.Write(String.Format( "{0,-5}", s.score));
 
-                    if (w.guitarSelected)
+                    if (s.guitarSelected)
                     {
                         writer.Write(" (guitar selected)");
                     }
 
-                    if (lastSong != null && !w.keysCanWait && !w.drumIntro && !lastSong.noKeysAtEnd)
+                    if (lastSong != null && !s.keysCanWait && !s.drumIntro && !lastSong.noKeysAtEnd)
                     {
                         writer.Write(" (keys conflict)");
                         html += " (kc)";
                     }
 
-                    if (lastSong != null && !w.guitarCanWait && w.gtr != lastSong.gtr && w.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY
+                    if (lastSong != null && !s.guitarCanWait && s.gtr != lastSong.gtr && s.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY
                         && lastSong.gtr != GuitarAssignment.GUITARASSIGNMENT_ANY && !lastSong.noGuitarAtEnd)
                     {
                         writer.Write(" (guitar conflict)");
                         html += " (gc)";
                     }
 
-                    if (lastSong != null && !w.bassCanWait && w.bassTuning != lastSong.bassTuning && w.bassTuning != BassTuning.BASSTUNING_ANY 
+                    if (lastSong != null && !s.bassCanWait && s.bassTuning != lastSong.bassTuning && s.bassTuning != BassTuning.BASSTUNING_ANY 
                         && lastSong.bassTuning != BassTuning.BASSTUNING_ANY && !lastSong.noBassAtEnd)
                     {
                         writer.Write(" (bass retune)");
@@ -814,7 +814,7 @@ namespace SetListGenerator
                     }
 
 
-                    lastSong = w;
+                    lastSong = s;
                     writer.WriteLine("");
                     html += "</p>";
                     html += "\n";
@@ -826,15 +826,15 @@ namespace SetListGenerator
                 writer.Close();
 
                 // The last set list always remains in the HTML file, so populate it.
-                SETMARKER3 = "SETCONTENT3";
-                htmlTemplate = htmlTemplate.Replace(SETMARKER3, setContent);
+                currentTag = SETMARKER + "3";
+                htmlTemplate = htmlTemplate.Replace(currentTag, setContent);
                 setContent = "";
 
                 File.WriteAllText(OUTPUT_HTML_FILE, htmlTemplate );
             }
             catch (Exception e)
             {
-                Console.WriteLine("Error at song {0} writing file: {1}", s == null? "null" : s.title, e.ToString());
+                Console.WriteLine("Error at song {0} writing file: {1}", curSong == null? "null" : curSong.title, e.ToString());
                 return;
             }
 
