@@ -273,13 +273,13 @@ namespace SetListGenerator
         // to explore simulated annealing.
         private static List<Song> ChooseOptimalSongs(List<Song> songs)
         {
-            double bdThresholdStart = 0.95;
-            double equalThresholdStart = 0;
-            double bdThresholdEnd = 1;
-            double equalThresholdEnd = 0;
+            double betterThresholdStart = 0.95;
+            double worseThresholdStart = 0;
+            double betterThresholdEnd = 1;
+            double worseThresholdEnd = 0;
 
-            double bdThresholdPluck = 0.90;
-            double equalThresholdPluck = 1.0;
+            double endThresholdProgress = 0.90;
+            double equalThreshold = 1.0;
 
             int iterations = TOTAL_ITERATIONS;
             Random random = new Random();
@@ -319,9 +319,9 @@ namespace SetListGenerator
                 if (curEval == prevEval)
                 {
                     coinToss = random.NextDouble();
-                    // equalThresholdPluck is 1.0 and NextDouble is below 1, so equal-score swaps
-                    // are always kept.
-                    if (coinToss < equalThresholdPluck)
+                    // equalThreshold is 1.0 and NextDouble is below 1, so equal-score swaps are
+                    // always kept.
+                    if (coinToss < equalThreshold)
                     {
                         equalCount++;
                         continue;
@@ -336,22 +336,22 @@ namespace SetListGenerator
                 }
 
                 bool curEvalIsBetter = curEval > prevEval;
-                double threshold = 1;
-                double equalThreshold = 0;
-                double n = (double)i / (double)iterations;
-                // The acceptance chance for an improvement rises linearly from 0.95 toward 1. At n
-                // = 0.5, for example, it is 0.975. Past 90% of the run it is exactly 1.
-                if (n > bdThresholdPluck) threshold = bdThresholdEnd;
-                else threshold = (n * (bdThresholdEnd - bdThresholdStart)) + bdThresholdStart;
-                // Start and end are both 0, so equalThreshold is always 0 and worsening swaps are
+                double betterThreshold = 1;
+                double worseThreshold = 0;
+                double progress = (double)i / (double)iterations;
+                // The acceptance chance for an improvement rises linearly from 0.95 toward 1. At
+                // progress 0.5, for example, it is 0.975. Past 90% of the run it is exactly 1.
+                if (progress > endThresholdProgress) betterThreshold = betterThresholdEnd;
+                else betterThreshold = (progress * (betterThresholdEnd - betterThresholdStart)) + betterThresholdStart;
+                // Start and end are both 0, so worseThreshold is always 0 and worsening swaps are
                 // never accepted; "bad" therefore stays 0.
-                if (n > bdThresholdPluck) equalThreshold = equalThresholdEnd;
-                else equalThreshold = (n * (equalThresholdEnd - equalThresholdStart)) + equalThresholdStart;
+                if (progress > endThresholdProgress) worseThreshold = worseThresholdEnd;
+                else worseThreshold = (progress * (worseThresholdEnd - worseThresholdStart)) + worseThresholdStart;
                 coinToss = random.NextDouble();
                 bool keepSwap = false;
                 if (curEvalIsBetter)
                 {
-                    if (coinToss < threshold)
+                    if (coinToss < betterThreshold)
                     {
                         good++;
                         keepSwap = true;
@@ -359,7 +359,7 @@ namespace SetListGenerator
                 }
                 else
                 {
-                    if (coinToss < equalThreshold)
+                    if (coinToss < worseThreshold)
                     {
                         bad++;
                         keepSwap = true;
