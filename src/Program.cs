@@ -239,8 +239,8 @@ namespace SetListGenerator
             }
             Console.WriteLine("Max score is {0}, shared by {1} songs", maxScore, topChoices.Count);
             Random random = new Random();
-            int index2 = random.Next(0,topChoices.Count);
-            Song ret = topChoices[index2];
+            int choiceIndex = random.Next(0,topChoices.Count);
+            Song ret = topChoices[choiceIndex];
 
             return ret;
         }
@@ -381,7 +381,6 @@ namespace SetListGenerator
         /// </summary>
         public static List<Song> GreedySearch(List<Song> songs)
         {
-            Random random = new Random();
             List<Song> ret = new List<Song>();
             Song lastSong = null;
             int index = 0;
@@ -553,7 +552,7 @@ namespace SetListGenerator
                         {
                             // If SET_BREAK_INDEX_2 is reached, the second placeholder is filled.
                             // With only one break, SETCONTENT2 is never replaced.
-                            currentTag = (SETMARKER + (index == SET_BREAK_INDEX_1 ? "1" : "2"));
+                            currentTag = SETMARKER + (index == SET_BREAK_INDEX_1 ? "1" : "2");
                             contents = contents.Replace(currentTag, songlist);
                             songlist = "";
                         }
@@ -600,7 +599,7 @@ namespace SetListGenerator
                         index++;
                     }
                     
-                    currentTag = ("SETCONTENT3");
+                    currentTag = SETMARKER + "3";
                     contents = contents.Replace(currentTag, songlist);
                     songlist = "";
 
