@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
 
 namespace SetListGenerator
@@ -296,11 +295,11 @@ namespace SetListGenerator
             // about 10 million full evaluations at the default iteration count.
             for (int i = 0; i < iterations; i++)
             {
-                int newPercent = (int)Math.Floor(100 * ((double)i / (double)iterations));
+                int newPercent = (int)Math.Floor(100 * ((double)i / iterations));
                 if (newPercent != percent)
                 {
-                    Console.WriteLine("{0} percent done", 100 * (double)i / (double)iterations);
-                    Console.WriteLine("{0} good swaps ({1}), {2} bad swaps ({3}), {4} equal swaps", good, (double)good / (double)i, bad, (double)bad / (double)i, equalCount);
+                    Console.WriteLine("{0} percent done", 100 * (double)i / iterations);
+                    Console.WriteLine("{0} good swaps ({1}), {2} bad swaps ({3}), {4} equal swaps", good, (double)good / i, bad, (double)bad / i, equalCount);
                     eval = EvaluateSongList(songs);
                     Console.WriteLine("Current score: {0}\n", eval);
                 }
@@ -338,7 +337,7 @@ namespace SetListGenerator
                 bool curEvalIsBetter = curEval > prevEval;
                 double betterThreshold = 1;
                 double worseThreshold = 0;
-                double progress = (double)i / (double)iterations;
+                double progress = (double)i / iterations;
                 // The acceptance chance for an improvement rises linearly from 0.95 toward 1. At
                 // progress 0.5, for example, it is 0.975. Past 90% of the run it is exactly 1.
                 if (progress > endThresholdProgress) betterThreshold = betterThresholdEnd;

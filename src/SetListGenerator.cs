@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Runtime.CompilerServices;
 using System.IO;
 
 namespace SetListGenerator
@@ -442,12 +440,12 @@ namespace SetListGenerator
             {
                 // The percentage is truncated to an integer, so the statistics print once each
                 // time it rises by a whole step.
-                int percentPrintVal = (int) Math.Floor(100.0 * ((double) i / (double) iterations));
+                int percentPrintVal = (int) Math.Floor(100.0 * ((double) i / iterations));
                 if (percentPrintVal != lastPrintVal)
                 {
                     Console.WriteLine("{0} percent done", (100.0 * i / iterations));
                     Console.WriteLine("{0} good swaps ({1}), {2} bad swaps ({3}), {4} equal swaps", goodSwaps, 
-                        ((double) goodSwaps / (double) i ), badSwaps, ((double) badSwaps / (double) i), equalScoreSwaps );
+                        ((double) goodSwaps / i ), badSwaps, ((double) badSwaps / i), equalScoreSwaps );
 
                     double curScore = EvaluateSongList(songs);
                     Console.WriteLine("Current score: {0}\n", curScore);
@@ -500,7 +498,7 @@ namespace SetListGenerator
                 double prob_badSwap;
 
                 // Near the end, use the final probabilities; before that, interpolate from the initial ones.
-                double progress = (double) i / (double) iterations; 
+                double progress = (double) i / iterations; 
                 if (progress > PROGRESS_AT_FINAL_PROBABILITIES)
                 {
                     prob_goodSwap = FINAL_PROBABILITY_GOOD_SWAP;
@@ -783,10 +781,10 @@ namespace SetListGenerator
                        html += " (" + singer + ")";
                     }
                     Console.WriteLine("Writing song {0}", s.title);
-                    writer.Write(String.Format( "{0,-30}", s.title));
-                    writer.Write(String.Format( "{0,-10}", singer));
-                    writer.Write(String.Format( "{0,-10}", gtr));
-                    writer.Write(String.Format( "{0,-5}", s.score));
+                    writer.Write("{0,-30}", s.title);
+                    writer.Write("{0,-10}", singer);
+                    writer.Write("{0,-10}", gtr);
+                    writer.Write("{0,-5}", s.score);
 
                     if (s.guitarSelected)
                     {
